@@ -39,4 +39,30 @@ namespace EnhancerLibrary.VCA.XMLParser
             return true;
         }
     }
+    class VCAEvent : VCAData
+    {
+        public VCAEvent(string dateTime) : base(dateTime)
+        {
+
+        }
+        override public bool Parse(Dictionary<string, dynamic> vca, ref List<Dictionary<string, dynamic>> events)
+        {
+            vca["UtcTime"] = _dateTime;
+            events.Add(vca);
+            return true;
+        }
+    }
+    class VCARule : VCAData
+    {
+        public VCARule(string dateTime) : base(dateTime)
+        {
+
+        }
+        override public bool Parse(Dictionary<string, dynamic> vca, ref List<Dictionary<string, dynamic>> events)
+        {
+            vca["UtcTime"] = _dateTime;
+            events.Add(vca);
+            return true;
+        }
+    }
 }
