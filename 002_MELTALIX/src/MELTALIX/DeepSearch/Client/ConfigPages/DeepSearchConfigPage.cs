@@ -6,7 +6,6 @@ using Genetec.Sdk.Entities;
 using Genetec.Sdk.Entities.Utilities;
 using Genetec.Sdk.Workspace.Pages;
 using Genetec.Sdk.Workspace.Services;
-using Genetec.Sdk.Enumerations;
 using System.Windows;
 using System.Linq;
 using MELTALIX.DeepSearch.Common;

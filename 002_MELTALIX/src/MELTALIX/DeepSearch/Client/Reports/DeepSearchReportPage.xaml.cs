@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Genetec.Sdk;
-using Genetec.Sdk.Reports;
 using Genetec.Sdk.Workspace.Pages;
 using global::MELTALIX.DeepSearch.Common.Reports;
 

@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using Genetec.Sdk;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.Queries.Video;
-using Genetec.Sdk.Media.Video;
 using MELTALIX.Search.WPF.Constants;
 
 namespace MELTALIX.DeepSearch.Client.TilePages
