@@ -347,13 +347,28 @@ namespace Genetec.Sdk.Workspace.Pages.Contents
 
 namespace Genetec.Sdk.Workspace.Monitors
 {
+    using Genetec.Sdk.Workspace.Components;
+    using Genetec.Sdk.Workspace.SharedComponents;
+
+    /// <summary>
+    /// A monitor of Security Desk. Its tile canvas holds the views that the workspace's tile view builders lay over the video.
+    /// </summary>
     public class Monitor
     {
-        public Dictionary<SharedComponents.SharedComponents, List<SharedComponents.SharedComponent>> SharedComponents { get; } =
-            new Dictionary<SharedComponents.SharedComponents, List<SharedComponents.SharedComponent>>
+        public Monitor(Workspace workspace)
+        {
+            var tile = new Grid();
+            foreach (var builder in workspace.Components.OfType<TileViewBuilder>())
             {
-                { global::Genetec.Sdk.Workspace.SharedComponents.SharedComponents.TileCanvas, new List<SharedComponents.SharedComponent> { new SharedComponents.SharedComponent() } }
+                tile.Children.Add(builder.CreateView());
+            }
+            SharedComponents = new Dictionary<SharedComponents, List<SharedComponent>>
+            {
+                { global::Genetec.Sdk.Workspace.SharedComponents.SharedComponents.TileCanvas, new List<SharedComponent> { new SharedComponent { Content = tile } } }
             };
+        }
+
+        public Dictionary<SharedComponents, List<SharedComponent>> SharedComponents { get; }
     }
 }
 

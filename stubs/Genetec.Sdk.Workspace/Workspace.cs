@@ -77,6 +77,14 @@ namespace Genetec.Sdk.Workspace.Components
 
         public void Initialize(Workspace workspace) => Workspace = workspace;
     }
+
+    /// <summary>
+    /// A component that lays a view of its own over the video tiles.
+    /// </summary>
+    public abstract class TileViewBuilder : Component
+    {
+        public abstract UIElement CreateView();
+    }
 }
 
 namespace Genetec.Sdk.Workspace.Tasks

@@ -15,7 +15,7 @@ namespace Genetec.Sdk
 
     public enum State { Running, Warning, NotRunning }
 
-    public enum ReportType { EntityConfiguration, VideoSnapshots, VideoThumbnail }
+    public enum ReportType { EntityConfiguration, VideoSnapshots, VideoThumbnail, Custom }
 
     public interface IEngine
     {

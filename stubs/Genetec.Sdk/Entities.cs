@@ -49,6 +49,11 @@ namespace Genetec.Sdk.Entities
 
         public State RunningState { get => m_runningState; set => Set(ref m_runningState, value); }
 
+        /// <summary>
+        /// The role that records the camera.
+        /// </summary>
+        public Guid Owner { get; set; }
+
         public List<StreamUsage> StreamUsages { get; } = new List<StreamUsage>();
 
         public BitmapSource GetIcon(bool large) => Icon;

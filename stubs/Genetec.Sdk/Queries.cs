@@ -12,6 +12,7 @@ namespace Genetec.Sdk
     public class ReportManager
     {
         private readonly Engine m_engine;
+        private readonly Dictionary<(Guid, Guid), Func<CustomQuery, DataTable>> m_customReports = new Dictionary<(Guid, Guid), Func<CustomQuery, DataTable>>();
 
         internal ReportManager(Engine engine) { m_engine = engine; }
 
@@ -21,9 +22,35 @@ namespace Genetec.Sdk
             {
                 case ReportType.EntityConfiguration:
                     return new EntityConfigurationQuery(m_engine);
+                case ReportType.Custom:
+                    return new CustomQuery(m_engine);
                 default:
                     return new VideoThumbnailQuery(m_engine);
             }
+        }
+
+        /// <summary>
+        /// Lets a role answer the custom report queries of a report that are sent to it.
+        /// </summary>
+        public void AddCustomReportHandler(Guid role, Guid customReportId, Func<CustomQuery, DataTable> handler)
+        {
+            lock (m_customReports)
+            {
+                m_customReports[(role, customReportId)] = handler;
+            }
+        }
+
+        internal DataTable RunCustomReport(CustomQuery query)
+        {
+            Func<CustomQuery, DataTable> handler;
+            lock (m_customReports)
+            {
+                if (!m_customReports.TryGetValue((query.Role, query.CustomReportId), out handler))
+                {
+                    throw new InvalidOperationException($"Role {query.Role} does not answer report {query.CustomReportId}.");
+                }
+            }
+            return handler(query);
         }
     }
 
@@ -61,6 +88,33 @@ namespace Genetec.Sdk
 
 namespace Genetec.Sdk.Queries
 {
+    /// <summary>
+    /// A query of a report that a role defines, answered by the handler that role registered.
+    /// </summary>
+    public class CustomQuery : ReportQuery
+    {
+        internal CustomQuery(Engine engine) : base(engine) { }
+
+        public Guid CustomReportId { get; set; }
+
+        /// <summary>
+        /// The role that answers the query.
+        /// </summary>
+        public Guid Role { get; set; }
+
+        public string FilterData { get; set; }
+
+        public DateTime StartTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+
+        public int MaximumResultCount { get; set; }
+
+        public bool IsAscending { get; set; }
+
+        protected override DataTable Run() => Engine.ReportManager.RunCustomReport(this);
+    }
+
     public class EntityTypeFilter : List<EntityType>
     {
         public void Add(EntityType entityType, byte[] subTypes) => Add(entityType);

@@ -18,6 +18,7 @@ namespace MELTALIX.DeepSearch.Client
     public sealed class BelvaDorModule : Genetec.Sdk.Workspace.Modules.Module
     {
         private CreatePageTask<SmartSearchReportPage> m_smartSearchReportPage;
+        private CreatePageTask<DeepSearchReportPage> m_deepSearchReportPage;
         private CreatePageTask<DeepSearchTilePage> m_deepSearchTilePage;
         private OverlayTileViewBuilder m_overlayTileViewer;
 
@@ -36,6 +37,11 @@ namespace MELTALIX.DeepSearch.Client
                 m_smartSearchReportPage = new CreatePageTask<SmartSearchReportPage>();
                 m_smartSearchReportPage.Initialize(Workspace);
                 Workspace.Tasks.Register(m_smartSearchReportPage);
+
+                //Create and register task that creates the DeepSearchReportPage
+                m_deepSearchReportPage = new CreatePageTask<DeepSearchReportPage>();
+                m_deepSearchReportPage.Initialize(Workspace);
+                Workspace.Tasks.Register(m_deepSearchReportPage);
 
                 //Create and register task that creates the DeepSearchTilePage
                 m_deepSearchTilePage = new CreatePageTask<DeepSearchTilePage>();
@@ -63,6 +69,11 @@ namespace MELTALIX.DeepSearch.Client
             if (m_smartSearchReportPage != null)
             {
                 Workspace.Tasks.Unregister(m_smartSearchReportPage);
+            }
+
+            if (m_deepSearchReportPage != null)
+            {
+                Workspace.Tasks.Unregister(m_deepSearchReportPage);
             }
 
             if (m_deepSearchTilePage != null)

@@ -11,6 +11,7 @@ using System.Linq;
 using MELTALIX.DeepSearch.Common;
 using MELTALIX.DeepSearch.Common.Request.DeepSearchProtocol;
 using MELTALIX.DeepSearch.Common.Utilities;
+using MELTALIX.Search.WPF.Genetec.Models;
 using MELTALIX.Search.WPF.Genetec.ViewModels;
 using MELTALIX.Search.CameraSimulator;
 using System.Windows.Threading;

@@ -583,9 +583,9 @@ namespace MELTALIX.DeepSearch.Client.Reports
                     break;
                 case 2: // Camera Tampering
                     criteria.Add("ruleType", 9);
-                    // The cast to ushort comes before the integer division by 1000, so the stored
-                    // value is an int. For example, 2500 gives 2 and 999 gives 0.
-                    criteria.Add("uiStayTime", (ushort)numericStayTime.Value/1000);
+                    // The milliseconds are divided by 1000 before the cast to ushort, so the stored
+                    // value is whole seconds. For example, 2500 gives 2, 999 gives 0 and 70000 gives 70.
+                    criteria.Add("uiStayTime", (ushort)(numericStayTime.Value/1000));
                     AddRectanglePoints(criteria);
                     break;
                 case 3: // Field Rule

@@ -26,7 +26,6 @@ using MELTALIX.Search.CameraDriver;
 using MELTALIX.Search.ClientQuery;
 using MELTALIX.Search.Export;
 using MELTALIX.Search.WPF.Constants;
-using MELTALIX.Search.WPF.Genetec.TypedEntityIdentifier;
 using MELTALIX.Search.WPF.Genetec.ViewModels;
 using MELTALIX.Search.WPF.Models;
 using MELTALIX.Search.WPF.ViewModels;
