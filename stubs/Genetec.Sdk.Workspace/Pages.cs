@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Genetec.Sdk.Queries;
 using Genetec.Sdk.Workspace.Pages.Contents;
 
 namespace Genetec.Sdk.Workspace.Pages
@@ -55,9 +56,12 @@ namespace Genetec.Sdk.Workspace.Pages
 
         public UIElement View { get; protected set; }
 
-        internal void Initialize(Workspace workspace)
+        public PageDescriptor Descriptor { get; private set; }
+
+        internal void Initialize(Workspace workspace, PageDescriptor descriptor)
         {
             Workspace = workspace;
+            Descriptor = descriptor;
             Initialize();
         }
 
@@ -107,6 +111,8 @@ namespace Genetec.Sdk.Workspace.Pages
     /// </summary>
     public abstract class ReportPage : PageBase
     {
+        private const int MaximumResultCount = 1000;
+
         public virtual bool SupportsCharts => false;
 
         public abstract List<ReportField> Fields { get; }
@@ -115,13 +121,13 @@ namespace Genetec.Sdk.Workspace.Pages
 
         protected internal virtual bool DisplayTimeRangeFilter => false;
 
-        protected ReportFilter Filter { get; private set; }
+        private ReportFilter Filter { get; set; }
 
-        protected DataGrid Results { get; } = new DataGrid { AutoGenerateColumns = false, IsReadOnly = true };
+        private DataGrid Results { get; } = new DataGrid { AutoGenerateColumns = false, IsReadOnly = true };
 
-        protected DatePicker From { get; } = new DatePicker { SelectedDate = DateTime.Today };
+        private DatePicker From { get; } = new DatePicker { SelectedDate = DateTime.Today };
 
-        protected DatePicker To { get; } = new DatePicker { SelectedDate = DateTime.Today.AddDays(1) };
+        private DatePicker To { get; } = new DatePicker { SelectedDate = DateTime.Today.AddDays(1) };
 
         protected override void Initialize()
         {
@@ -154,10 +160,27 @@ namespace Genetec.Sdk.Workspace.Pages
         }
 
         /// <summary>
-        /// Runs the report of the filter's data over the time range and shows its rows.
+        /// Runs the filter's data over the time range as a custom query of the page's report and shows its rows.
         /// </summary>
-        protected virtual void GenerateReport()
+        private void GenerateReport()
         {
+            var query = (CustomQuery)Workspace.Sdk.ReportManager.CreateReportQuery(ReportType.Custom);
+            query.CustomReportId = Descriptor.Type;
+            query.FilterData = Filter.FilterData;
+            query.StartTime = (From.SelectedDate ?? DateTime.MinValue).ToUniversalTime();
+            query.EndTime = (To.SelectedDate ?? DateTime.MaxValue).ToUniversalTime();
+            query.MaximumResultCount = MaximumResultCount;
+            query.BeginQuery(result => Dispatcher.BeginInvoke((Action)(() =>
+            {
+                try
+                {
+                    Results.ItemsSource = query.EndQuery(result).Data.DefaultView;
+                }
+                catch (Exception)
+                {
+                    Results.ItemsSource = null;
+                }
+            })), null);
         }
 
         private static DataTemplate ImageTemplate(ReportField field)

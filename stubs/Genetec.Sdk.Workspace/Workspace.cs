@@ -89,20 +89,28 @@ namespace Genetec.Sdk.Workspace.Components
 
 namespace Genetec.Sdk.Workspace.Tasks
 {
+    /// <summary>
+    /// A task of the workspace that opens a page, described by its PageDescriptor.
+    /// </summary>
     public abstract class WorkspaceTask
     {
         public Workspace Workspace { get; private set; }
 
+        public PageDescriptor Descriptor { get; protected set; }
+
         public virtual void Initialize(Workspace workspace) => Workspace = workspace;
+
+        /// <summary>
+        /// Creates and initializes the page, or gives null when the user has no privilege for it.
+        /// </summary>
+        public abstract PageBase CreatePage();
     }
 
     /// <summary>
-    /// A task that opens a new page of type T, described by the PageDescriptor its PageAttribute names.
+    /// The task that opens a new page of type T, described by the PageDescriptor its PageAttribute names.
     /// </summary>
     public class CreatePageTask<T> : WorkspaceTask where T : PageBase, new()
     {
-        public PageDescriptor Descriptor { get; private set; }
-
         public override void Initialize(Workspace workspace)
         {
             base.Initialize(workspace);
@@ -111,17 +119,14 @@ namespace Genetec.Sdk.Workspace.Tasks
             Descriptor.m_sdk = workspace.Sdk;
         }
 
-        /// <summary>
-        /// Creates and initializes the page, or gives null when the user has no privilege for it.
-        /// </summary>
-        public T CreatePage()
+        public override PageBase CreatePage()
         {
             if (!Descriptor.HasPrivilege())
             {
                 return null;
             }
             var page = new T();
-            page.Initialize(Workspace);
+            page.Initialize(Workspace, Descriptor);
             return page;
         }
     }

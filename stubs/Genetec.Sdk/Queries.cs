@@ -12,7 +12,7 @@ namespace Genetec.Sdk
     public class ReportManager
     {
         private readonly Engine m_engine;
-        private readonly Dictionary<(Guid, Guid), Func<CustomQuery, DataTable>> m_customReports = new Dictionary<(Guid, Guid), Func<CustomQuery, DataTable>>();
+        private readonly Dictionary<Guid, (Guid Role, Func<CustomQuery, DataTable> Handler)> m_customReports = new Dictionary<Guid, (Guid, Func<CustomQuery, DataTable>)>();
 
         internal ReportManager(Engine engine) { m_engine = engine; }
 
@@ -30,27 +30,30 @@ namespace Genetec.Sdk
         }
 
         /// <summary>
-        /// Lets a role answer the custom report queries of a report that are sent to it.
+        /// Lets a role answer the custom report queries of a report.
         /// </summary>
         public void AddCustomReportHandler(Guid role, Guid customReportId, Func<CustomQuery, DataTable> handler)
         {
             lock (m_customReports)
             {
-                m_customReports[(role, customReportId)] = handler;
+                m_customReports[customReportId] = (role, handler);
             }
         }
 
+        /// <summary>
+        /// Hands the query to the role that answers its report; a query for a given role only to that role.
+        /// </summary>
         internal DataTable RunCustomReport(CustomQuery query)
         {
-            Func<CustomQuery, DataTable> handler;
+            (Guid Role, Func<CustomQuery, DataTable> Handler) report;
             lock (m_customReports)
             {
-                if (!m_customReports.TryGetValue((query.Role, query.CustomReportId), out handler))
+                if (!m_customReports.TryGetValue(query.CustomReportId, out report) || (query.Role != Guid.Empty && query.Role != report.Role))
                 {
-                    throw new InvalidOperationException($"Role {query.Role} does not answer report {query.CustomReportId}.");
+                    throw new InvalidOperationException($"No role answers report {query.CustomReportId}.");
                 }
             }
-            return handler(query);
+            return report.Handler(query);
         }
     }
 
@@ -98,7 +101,7 @@ namespace Genetec.Sdk.Queries
         public Guid CustomReportId { get; set; }
 
         /// <summary>
-        /// The role that answers the query.
+        /// The role that answers the query; Guid.Empty for the one that answers its report.
         /// </summary>
         public Guid Role { get; set; }
 
