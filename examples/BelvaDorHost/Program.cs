@@ -45,16 +45,16 @@ namespace BelvaDorHost
                 sdk.AddEntity(camera);
                 pluginRole.SetCameraFeatures(camera.Guid, "ForensicSearch, FaceSearch");
                 config.DeepSearchCameras.Add(new DeepSearchCameraInfo() { CameraGuid = camera.Guid.ToString(), Features = "ForensicSearch, FaceSearch" });
-                for (int hour = 1; hour <= 3; hour++)
+                for (int n = 1; n <= 3; n++)
                 {
-                    var time = DateTime.UtcNow.AddHours(-hour);
+                    var time = DateTime.UtcNow.AddMinutes(-30 * n);
                     sdk.AddThumbnail(camera.Guid, time, image);
                     pluginRole.AddRecordedResult(new SearchResultModel()
                     {
                         CameraID = camera.Guid.ToString(),
-                        ObjectID = $"{i}-{hour}",
-                        ObjectType = hour % 2 == 0 ? "Vehicle" : "Human",
-                        LicensePlateNumber = hour % 2 == 0 ? $"MX-{i}{hour}00" : null,
+                        ObjectID = $"{i}-{n}",
+                        ObjectType = n % 2 == 0 ? "Vehicle" : "Human",
+                        LicensePlateNumber = n % 2 == 0 ? $"MX-{i}{n}00" : null,
                         BeginTime = time,
                         EndTime = time.AddSeconds(20),
                         ObjectTrace = "LINESTRING (1000 8000, 4000 6000, 7000 5000)",

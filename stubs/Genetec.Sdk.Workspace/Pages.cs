@@ -216,8 +216,15 @@ namespace Genetec.Sdk.Workspace.Pages
 
         public void Initialize(Workspace workspace) => Workspace = workspace;
 
+        /// <summary>
+        /// Opens the page on an entity of its type: the page sees the entity and refreshes when it is visible for it.
+        /// </summary>
         public void Open(Guid entity)
         {
+            if (Workspace.Sdk.GetEntity(entity)?.EntityType != EntityType)
+            {
+                return;
+            }
             Entity = entity;
             if (IsVisible)
             {

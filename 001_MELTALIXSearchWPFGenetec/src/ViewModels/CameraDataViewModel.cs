@@ -22,9 +22,20 @@ namespace MELTALIX.Search.WPF.Genetec.ViewModels
         private bool _useHttps;
         private int _httpsPort = DefaultHttpsPort;
         private bool _isSelected;
+        private Guid _id;
+        private string _cameraSimulatorPath;
 
-        public Guid Id { get; set; }
-        public string CameraSimulatorPath { get; set; }
+        public Guid Id
+        {
+            get => _id;
+            set { _id = value; OnPropertyChanged(nameof(Id)); }
+        }
+
+        public string CameraSimulatorPath
+        {
+            get => _cameraSimulatorPath;
+            set { _cameraSimulatorPath = value; OnPropertyChanged(nameof(CameraSimulatorPath)); }
+        }
 
         public string Name
         {

@@ -1,15 +1,12 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Genetec.Sdk.Workspace.Components;
 using Genetec.Sdk.Workspace.Modules;
 using Genetec.Sdk.Workspace.Services;
 using Genetec.Sdk.Workspace.Tasks;
 using MELTALIX.DeepSearch.Client.Components;
-using MELTALIX.DeepSearch.Client.ConfigPages;
 using MELTALIX.DeepSearch.Client.Reports;
 using MELTALIX.DeepSearch.Client.TilePages;
-using MELTALIX.Search.WPF;
 using MELTALIX.Search.WPF.Models;
 
 

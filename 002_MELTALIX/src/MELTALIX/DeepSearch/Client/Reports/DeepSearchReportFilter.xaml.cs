@@ -9,11 +9,9 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using MELTALIX.DeepSearch.Common;
 using MELTALIX.Search.WPF.Models;
-using MELTALIX.Search.WPF.ViewModels;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.Queries;
 using MELTALIX.Search.CameraDriver;
-using Genetec.Sdk.Media;
 using Genetec.Sdk;
 
 namespace MELTALIX.DeepSearch.Client.Reports

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Genetec.Sdk;
 using Genetec.Sdk.Workspace.Pages;
-using global::MELTALIX.DeepSearch.Common.Reports;
 
 namespace MELTALIX.DeepSearch.Client.Reports
 {

@@ -9,7 +9,6 @@ using Genetec.Sdk;
 using Genetec.Sdk.Entities;
 using Genetec.Sdk.Entities.Utilities;
 using Genetec.Sdk.Entities.Video;
-using Genetec.Sdk.Media;
 using Genetec.Sdk.Queries;
 using Genetec.Sdk.Workspace.Monitors;
 using Genetec.Sdk.Workspace.Pages;

@@ -1,6 +1,5 @@
 using System;
 using MELTALIX.DeepSearch.Common.TilePages;
-using MELTALIX.DeepSearch.Client.TilePages;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using Genetec.Sdk.Workspace.Pages;

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MELTALIX.DeepSearch.Common.TilePages;
-using MELTALIX.Search.WPF.Genetec.ViewModels;
 using System.Windows.Threading;
 
 namespace MELTALIX.DeepSearch.Client.TilePages
