@@ -73,6 +73,8 @@ namespace BelvaDorHost
             module.Initialize(workspace);
             module.Load();
 
+            var monitor = new Monitor(workspace);
+            TilePage activeTilePage = null;
             var tabs = new TabControl();
             var tasks = new StackPanel();
             tabs.Items.Add(new TabItem() { Header = isConfigTool ? "Config Tool" : "Security Desk", Content = tasks });
@@ -84,13 +86,16 @@ namespace BelvaDorHost
                     var page = task.CreatePage();
                     if (page is TilePage tilePage)
                     {
-                        tilePage.Activate(new Monitor(workspace));
+                        activeTilePage?.Deactivate(monitor);
+                        tilePage.Activate(monitor);
+                        activeTilePage = tilePage;
                     }
                     tabs.SelectedIndex = tabs.Items.Add(new TabItem() { Header = task.Descriptor.Name, Content = page?.View });
                 };
                 tasks.Children.Add(open);
             }
-            foreach (var page in ((ConfigurationService)workspace.Services.Get<IConfigurationService>()).Pages)
+            var configPages = ((ConfigurationService)workspace.Services.Get<IConfigurationService>()).Pages;
+            foreach (var page in configPages)
             {
                 var open = new Button() { Content = "Open the plug-in role's options", Margin = new Thickness(4) };
                 open.Click += (sender, e) =>
@@ -108,7 +113,11 @@ namespace BelvaDorHost
             }
 
             var window = new Window() { Title = "BelvaDor host", Width = 1280, Height = 800, Content = tabs };
-            window.Closed += (sender, e) => module.Unload();
+            window.Closed += (sender, e) =>
+            {
+                configPages.ForEach(page => page.Close());
+                module.Unload();
+            };
             application.Run(window);
         }
 

@@ -193,11 +193,11 @@ namespace Genetec.Sdk
                 throw new TimeoutException($"No answer to {typeof(TRequest).Name} from {recipient}.");
             }
             var answer = Task.Run(() => handler(request));
-            if (await Task.WhenAny(answer, Task.Delay(timeout)) != answer)
+            if (await Task.WhenAny(answer, Task.Delay(timeout)).ConfigureAwait(false) != answer)
             {
                 throw new TimeoutException($"No answer to {typeof(TRequest).Name} from {recipient} within {timeout}.");
             }
-            return (TResponse)await answer;
+            return (TResponse)await answer.ConfigureAwait(false);
         }
     }
 }
