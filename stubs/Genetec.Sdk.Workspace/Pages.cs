@@ -339,8 +339,6 @@ namespace Genetec.Sdk.Workspace.Pages.Contents
 
         public VideoState State { get; private set; } = VideoState.Loading;
 
-        public bool IsPlaying { get; private set; }
-
         public DateTime CurrentTime { get; private set; }
 
         public DateTime? SelectionStart { get; private set; }
@@ -353,7 +351,6 @@ namespace Genetec.Sdk.Workspace.Pages.Contents
 
         public void Play()
         {
-            IsPlaying = true;
             Dispatcher.BeginInvoke((Action)(() =>
             {
                 State = VideoState.Loaded;
@@ -361,7 +358,9 @@ namespace Genetec.Sdk.Workspace.Pages.Contents
             }));
         }
 
-        public void Pause() => IsPlaying = false;
+        public void Pause()
+        {
+        }
 
         public bool HasVideo(DateTime time) => time >= SelectionStart && time <= SelectionEnd;
 

@@ -204,12 +204,11 @@ namespace Genetec.Sdk
 
 namespace Genetec.Sdk.Diagnostics.Logging.Core
 {
+    /// <summary>
+    /// A logger of a class; the stand-in writes no log.
+    /// </summary>
     public class Logger
     {
-        private Logger(Type type) { Type = type; }
-
-        public Type Type { get; }
-
-        public static Logger CreateClassLogger(Type type) => new Logger(type);
+        public static Logger CreateClassLogger(Type type) => new Logger();
     }
 }
