@@ -9,10 +9,4 @@ namespace MELTALIX.Search.WPF.ViewModels
     {
         public ObservableCollection<SummaryItemViewModel> Items { get; } = new ObservableCollection<SummaryItemViewModel>();
     }
-
-    public class SummaryItemViewModel : ViewModelBase
-    {
-        public string Title { get; set; }
-        public string Value { get; set; }
-    }
 }
