@@ -98,16 +98,22 @@ namespace BelvaDorHost
             foreach (var page in configPages)
             {
                 var open = new Button() { Content = "Open the plug-in role's options", Margin = new Thickness(4) };
+                TabItem options = null;
                 open.Click += (sender, e) =>
                 {
                     page.Open(role.Guid);
-                    var apply = new Button() { Content = "Apply", HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(4) };
-                    apply.Click += (s, a) => page.Apply();
-                    var panel = new DockPanel();
-                    DockPanel.SetDock(apply, Dock.Bottom);
-                    panel.Children.Add(apply);
-                    panel.Children.Add(page.View);
-                    tabs.SelectedIndex = tabs.Items.Add(new TabItem() { Header = "Deep search options", Content = panel });
+                    if (options == null)
+                    {
+                        var apply = new Button() { Content = "Apply", HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(4) };
+                        apply.Click += (s, a) => page.Apply();
+                        var panel = new DockPanel();
+                        DockPanel.SetDock(apply, Dock.Bottom);
+                        panel.Children.Add(apply);
+                        panel.Children.Add(page.View);
+                        options = new TabItem() { Header = "Deep search options", Content = panel };
+                        tabs.Items.Add(options);
+                    }
+                    tabs.SelectedItem = options;
                 };
                 tasks.Children.Add(open);
             }

@@ -2,7 +2,7 @@
 // the searches: this project does not rebuild it. On the Genetec stand-in engine it answers the
 // requests of the client and the custom report queries of the Deep Search tile, the Deep Search
 // report and the Smart Search report from what the host gives it: the features of each camera and
-// recorded results, filtered by the query's cameras, time range and maximum.
+// recorded results, filtered by the query's cameras, object type, time range and maximum.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -71,15 +71,17 @@ namespace BelvaDorRole
         /// <summary>
         /// The recorded results of the query's cameras inside its time range, in its order and up to its maximum.
         /// The deep search filter names its cameras in "Cameras", the smart search filter in "CameraGuid".
+        /// Where the filter names an object type in "Object", only results of that type are kept.
         /// </summary>
         private List<SearchResultModel> Find(CustomQuery query)
         {
             var filter = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(query.FilterData ?? "{}");
             var cameras = filter.TryGetValue("Cameras", out var list) ? ((System.Collections.IEnumerable)list).Cast<object>().Select(camera => camera.ToString()).ToList()
                 : filter.TryGetValue("CameraGuid", out var camera) ? new List<string> { camera.ToString() } : new List<string>();
+            var objectType = filter.TryGetValue("Object", out var type) ? type as string : null;
             lock (_recordedResults)
             {
-                var found = _recordedResults.Where(result => cameras.Contains(result.CameraID) && result.BeginTime >= query.StartTime && result.BeginTime <= query.EndTime);
+                var found = _recordedResults.Where(result => cameras.Contains(result.CameraID) && (objectType == null || result.ObjectType == objectType) && result.BeginTime >= query.StartTime && result.BeginTime <= query.EndTime);
                 found = query.IsAscending ? found.OrderBy(result => result.BeginTime) : found.OrderByDescending(result => result.BeginTime);
                 return found.Take(query.MaximumResultCount).ToList();
             }

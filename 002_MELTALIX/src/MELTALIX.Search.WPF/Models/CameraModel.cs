@@ -1,6 +1,6 @@
 /*
- * A camera the search can look through. VCACapability 0 means the camera cannot be searched,
- * 1 a scene search and 2 a face search too; the selection and the thumbnail change while shown.
+ * A camera the search can look through. VCACapability 0 means the camera cannot be searched;
+ * the selection and the thumbnail change while shown.
  */
 using System.Windows.Media;
 using MELTALIX.Search.WPF.ViewModels;

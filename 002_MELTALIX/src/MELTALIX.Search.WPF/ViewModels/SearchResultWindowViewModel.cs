@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using System.Windows.Threading;
 using MELTALIX.Search.WPF.Commands;
 using MELTALIX.Search.WPF.Constants;
 using MELTALIX.Search.WPF.Models;
@@ -119,6 +120,13 @@ namespace MELTALIX.Search.WPF.ViewModels
         /// </summary>
         public void UpdateCameraThumbnail(CameraThumbnailEventArgs e)
         {
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            if (dispatcher is not null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke((Action)(() => UpdateCameraThumbnail(e)), DispatcherPriority.Background);
+                return;
+            }
+
             foreach (var result in Results.Where(result => result.SearchResultModel.CameraID == e.CameraGuid.ToString()))
             {
                 var beginTime = result.SearchResultModel.BeginTime;
