@@ -116,7 +116,8 @@ namespace MELTALIX.Search.WPF.ViewModels
         }
 
         /// <summary>
-        /// Fills the camera thumbnail of the results of that camera that began in the thumbnail's hour.
+        /// Fills the camera thumbnail of the results of that camera that began in the thumbnail's hour,
+        /// on the UI thread behind the results queued there.
         /// </summary>
         public void UpdateCameraThumbnail(CameraThumbnailEventArgs e)
         {
