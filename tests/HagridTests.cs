@@ -88,12 +88,13 @@ namespace BelvaDor.Tests
         public void ProjectContentIsParsed()
         {
             var project = ParseSingle<Project>(
-                "{\"Tag\":\"Project\",\"ModuleName\":\"VCA\",\"ORGWidth\":1920,\"ORGHeight\":1080,\"IsFishEye\":1," +
+                "{\"Tag\":\"Project\",\"ModuleName\":\"VCA\",\"ORGWidth\":1920,\"ORGHeight\":1080,\"IsFishEye\":1,\"RollAngle\":1.5," +
                 "\"D1\":[[0.5],[0.25]],\"M1\":[[1,0,0],[0,1,0],[0,0,1]]}");
             Assert.Equal(ContentType.Project, project.Type);
             Assert.Equal("VCA", project.ModuleName);
             Assert.Equal(1920, project.ORGWidth);
             Assert.True(project.IsFishEye);
+            Assert.Equal(1.5, project.RollAngle);
             Assert.Equal(new[] { 0.5, 0.25 }, project.D1);
             Assert.Equal(1.0, project.M1[2, 2]);
             Assert.Contains("\"ModuleName\":\"VCA\"", project.JSON);

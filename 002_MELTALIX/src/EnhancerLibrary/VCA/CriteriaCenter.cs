@@ -50,6 +50,12 @@ namespace EnhancerLibrary.VCA
                     }
                 }
 
+                // A custom points array that comes without its count is counted here.
+                if (_map.TryGetValue("ptPoints", out var points) && points is Array array && !_map.ContainsKey("iPointsCount"))
+                {
+                    _map.Add("iPointsCount", array.Length);
+                }
+
                 var ruleType = (RuleType)criteria["ruleType"];
                 switch(ruleType)
                 {

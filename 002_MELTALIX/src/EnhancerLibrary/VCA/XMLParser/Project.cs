@@ -117,17 +117,17 @@ namespace EnhancerLibrary.VCA.XMLParser
 
             if (projectContent.TryGetValue("RollAngle", out objectValue))
             {
-                project.RollAngle = int.Parse(objectValue.ToString());
+                project.RollAngle = double.Parse(objectValue.ToString());
             }
 
             if (projectContent.TryGetValue("TiltAngle", out objectValue))
             {
-                project.TiltAngle = int.Parse(objectValue.ToString());
+                project.TiltAngle = double.Parse(objectValue.ToString());
             }
 
             if (projectContent.TryGetValue("ZoomPos", out objectValue))
             {
-                project.ZoomPos = int.Parse(objectValue.ToString());
+                project.ZoomPos = double.Parse(objectValue.ToString());
             }
 
             if (projectContent.TryGetValue("IsCylindStitch", out objectValue))

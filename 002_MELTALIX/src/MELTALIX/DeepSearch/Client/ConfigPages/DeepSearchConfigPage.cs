@@ -369,6 +369,7 @@ namespace MELTALIX.DeepSearch.Client.ConfigPages
 
             if (cameraDataList.Count == 0)
             {
+                CameraDataControlViewModel.ValidateCameraBtnVisible = true;
                 return;
             }
             List<DeepSearchProtocol.CameraData> cameraguidList;
@@ -419,8 +420,19 @@ namespace MELTALIX.DeepSearch.Client.ConfigPages
                 }, token));
             }
 
-            await Task.WhenAll(tasks);
-            CancelValidateCamera();
+            // Tasks cancelled before they started end the wait with an exception. A run cancelled
+            // by the user or by a newer run leaves the reset to that one.
+            try
+            {
+                await Task.WhenAll(tasks);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            if (!token.IsCancellationRequested)
+            {
+                CancelValidateCamera();
+            }
         }
 
         private void CancelValidateCamera()

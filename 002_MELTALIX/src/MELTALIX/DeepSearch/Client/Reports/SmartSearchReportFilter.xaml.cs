@@ -87,8 +87,9 @@ namespace MELTALIX.DeepSearch.Client.Reports
         /// </summary>
         public void Dispose()
         {
-            // Detaches the SDK handlers (only if they were attached) and all control handlers. The
-            // media player is not stopped here.
+            // Stops the live stream and detaches the SDK handlers (only if they were attached) and
+            // all control handlers.
+            StopPlayer();
             UnsubscribeSdkEngine();
             UnSubscribeComponentEvents();
         }
@@ -469,13 +470,14 @@ namespace MELTALIX.DeepSearch.Client.Reports
 
             if (m_selectedCamera != Guid.Empty)
             {
-                // The entity is read from the SDK to show the camera's current name and icon.
+                // The entity is read from the SDK to show the camera's current name and icon. A
+                // missing entity keeps the label and counts as not running, as in StartPlayer.
                 Genetec.Sdk.Entities.Camera camera = (Genetec.Sdk.Entities.Camera)Workspace.Sdk.GetEntity(m_selectedCamera);
-                lblCameraName.Content = camera.Name;
-                imgCameraIcon.Source = camera.GetIcon(true);
+                lblCameraName.Content = camera?.Name ?? lblCameraName.Content;
+                imgCameraIcon.Source = camera?.GetIcon(true);
                 // Running restores the default text color, Warning shows yellow and NotRunning
                 // shows red. Any other state keeps whatever color was set before.
-                switch (camera.RunningState)
+                switch (camera?.RunningState ?? State.NotRunning)
                 {
                     case State.Running:
                         lblCameraName.ClearValue(Control.ForegroundProperty);

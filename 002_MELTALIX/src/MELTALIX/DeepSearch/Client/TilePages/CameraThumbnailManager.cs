@@ -153,9 +153,6 @@ namespace MELTALIX.DeepSearch.Client.TilePages
                     Task<QueryCompletedEventArgs> snapshotTask = Task.Factory.FromAsync(query.BeginQuery, query.EndQuery, null);
                     if ((await Task.WhenAny(snapshotTask, timeoutTask)) != timeoutTask)
                     {
-                        // Cancel the timeout to free resources.
-                        cts.Cancel();
-
                         // Process the result
                         QueryCompletedEventArgs args = await snapshotTask;
 
@@ -172,6 +169,10 @@ namespace MELTALIX.DeepSearch.Client.TilePages
 
                         if (snapshotBytes != null && snapshotBytes.Length > 0)
                         {
+                            // Cancel the timeout to free resources. Only here, since the next
+                            // attempts wait on the same token.
+                            cts.Cancel();
+
                             // Convert image bytes to a bitmap
                             var bitmapSource = ByteArrayToBitmapSource(snapshotBytes);
                             return bitmapSource;
