@@ -299,6 +299,11 @@ namespace MELTALIX.Search.WPF.Genetec.ViewModels
 
         public void RemoveAllCameras()
         {
+            // Clear lists no old items, so the item handler is detached here.
+            foreach (CameraDataViewModel camera in _cameras)
+            {
+                camera.PropertyChanged -= OnItemPropertyChanged;
+            }
             _cameras.Clear();
         }
 
@@ -369,8 +374,10 @@ namespace MELTALIX.Search.WPF.Genetec.ViewModels
             }
             // Validate and select-all are available only while the list is not empty. When the
             // list empties, select-all is forced off; otherwise it is assigned to itself, which
-            // the setter's equality check makes a no-op.
+            // the setter's equality check makes a no-op. A removed camera may have been the
+            // selected one.
             ValidateCameraBtnEnabled = CameraCollection.Count() > 0;
+            AnyCameraSelected = CameraCollection.Any(cam => cam.IsSelected);
             IsAllCameraEnabled = CameraCollection.Count() > 0;
             IsAllCameraSelected = CameraCollection.Count() > 0 ? IsAllCameraSelected : false;
         }
