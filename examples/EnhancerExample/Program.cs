@@ -16,9 +16,9 @@ namespace EnhancerExample
     {
         static int Main(string[] args)
         {
-            var hagrid = new Hagrid(File.ReadAllText(args[0]));
+            var parser = new VCAXmlParser(File.ReadAllText(args[0]));
             Project project = null;
-            foreach (var content in hagrid.Events)
+            foreach (var content in parser.Events)
             {
                 Console.WriteLine($"{content.Type} at {content.UtcTime:u}: {Describe(content)}");
                 project = content as Project ?? project;

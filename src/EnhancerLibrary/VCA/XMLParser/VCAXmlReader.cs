@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 
 namespace EnhancerLibrary.VCA.XMLParser
 {
-    internal class Acromantula
+    internal class VCAXmlReader
     {
         private static string XML_VCA_DATA_TAG = "MetaData";
         private static string XML_TT_FRAME = "tt:Frame";
@@ -49,7 +49,7 @@ namespace EnhancerLibrary.VCA.XMLParser
             return false;
         }
 
-        public Acromantula(string xml)
+        public VCAXmlReader(string xml)
         {
             XmlDocument xmlDocument = new XmlDocument();
             try

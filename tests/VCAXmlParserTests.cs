@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BelvaDor.Tests
 {
-    public class HagridTests
+    public class VCAXmlParserTests
     {
         internal static string VcaXml(string json, string utcTime = "2026-12-01T10:00:00Z")
         {
@@ -19,9 +19,9 @@ namespace BelvaDor.Tests
 
         static T ParseSingle<T>(string json) where T : VCAContent
         {
-            var hagrid = new Hagrid(VcaXml(json));
-            Assert.True(hagrid.IsValid());
-            return Assert.IsType<T>(Assert.Single(hagrid.Events));
+            var parser = new VCAXmlParser(VcaXml(json));
+            Assert.True(parser.IsValid());
+            return Assert.IsType<T>(Assert.Single(parser.Events));
         }
 
         [Fact]
@@ -103,11 +103,11 @@ namespace BelvaDor.Tests
         [Fact]
         public void MalformedDocumentsGiveNoContent()
         {
-            Assert.False(new Hagrid("<MetaData>not xml").IsValid());
-            Assert.False(new Hagrid("<Doc><MetaData>@@@</MetaData><Frame UtcTime=\"x\"/></Doc>").IsValid());
-            Assert.False(new Hagrid(VcaXml("{\"Tag\":\"Unknown\"}")).IsValid());
-            Assert.False(new Hagrid(VcaXml("{\"Tag\":\"Rule\",\"RuleType\":\"Nothing\"}")).IsValid());
-            Assert.False(new Hagrid(VcaXml("{\"Tag\":\"Rule\"}", utcTime: "")).IsValid());
+            Assert.False(new VCAXmlParser("<MetaData>not xml").IsValid());
+            Assert.False(new VCAXmlParser("<Doc><MetaData>@@@</MetaData><Frame UtcTime=\"x\"/></Doc>").IsValid());
+            Assert.False(new VCAXmlParser(VcaXml("{\"Tag\":\"Unknown\"}")).IsValid());
+            Assert.False(new VCAXmlParser(VcaXml("{\"Tag\":\"Rule\",\"RuleType\":\"Nothing\"}")).IsValid());
+            Assert.False(new VCAXmlParser(VcaXml("{\"Tag\":\"Rule\"}", utcTime: "")).IsValid());
         }
     }
 }

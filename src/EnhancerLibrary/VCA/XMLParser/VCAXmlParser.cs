@@ -2,18 +2,18 @@ using System.Collections.Generic;
 
 namespace EnhancerLibrary.VCA.XMLParser
 {
-    class Hagrid
+    class VCAXmlParser
     {
         public List<VCAContent> Events = new List<VCAContent>();
 
-        public Hagrid(string xml)
+        public VCAXmlParser(string xml)
         {
-            var acromantula = new Acromantula(xml);
-            if (!acromantula.IsValid())
+            var reader = new VCAXmlReader(xml);
+            if (!reader.IsValid())
             {
                 return;
             }
-            acromantula.Events.ForEach((vcaInfo) =>
+            reader.Events.ForEach((vcaInfo) =>
             {
                 Proc(vcaInfo);
             });
