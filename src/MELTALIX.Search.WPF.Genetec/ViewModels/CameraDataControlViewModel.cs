@@ -48,7 +48,7 @@ namespace MELTALIX.Search.WPF.Genetec.ViewModels
         private ICommand _removeCameraCommand;
         private ICommand _validateCameraCommand;
         private ICommand _cancelValidateCameraCommand;
-        private ICommand _setupCredentialommand;
+        private ICommand _setupCredentialCommand;
         private ICommand _addAllCameraCommand;
         private ICommand _selectAllCustomizedVCAAnalysisSwitchCommand;
 
@@ -215,8 +215,8 @@ namespace MELTALIX.Search.WPF.Genetec.ViewModels
         public ICommand CancelValidateCameraCommand => _cancelValidateCameraCommand
             ?? (_cancelValidateCameraCommand = new RelayCommand(ExecuteCancelValidateCameraCommand));
 
-        public ICommand SetupCredentialCommand => _setupCredentialommand
-            ?? (_setupCredentialommand = new RelayCommand(ExecuteSetupCredentialCommand));
+        public ICommand SetupCredentialCommand => _setupCredentialCommand
+            ?? (_setupCredentialCommand = new RelayCommand(ExecuteSetupCredentialCommand));
 
         public ICommand AddAllCameraCommand => _addAllCameraCommand
             ?? (_addAllCameraCommand = new RelayCommand(ExecuteAddAllCameraCommand));

@@ -293,20 +293,20 @@ namespace MELTALIX.DeepSearch.Client.Reports
             OnModified();
         }
         /// <summary>
-        /// NumericAactivityDuration value changed event.
+        /// NumericActivityDuration value changed event.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The event data.</param>
-        private void OnNumericAactivityDurationValueChanged(object sender, EventArgs e)
+        private void OnNumericActivityDurationValueChanged(object sender, EventArgs e)
         {
             OnModified();
         }
         /// <summary>
-        /// NumericAactivityInterval value changed event.
+        /// NumericActivityInterval value changed event.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The event data.</param>
-        private void OnNumericAactivityIntervalValueChanged(object sender, EventArgs e)
+        private void OnNumericActivityIntervalValueChanged(object sender, EventArgs e)
         {
             OnModified();
         }
@@ -429,8 +429,8 @@ namespace MELTALIX.DeepSearch.Client.Reports
             checkBoxPersonDetection.Click += OnCheckBoxPersonDetectionClick;
             checkBoxVehicleDetection.Click += OnCheckBoxVehicleDetectionClick;
             comboBoxSensitivity.SelectionChanged += OnComboBoxSensitivitySelectionChanged;
-            numericAactivityDuration.ValueChanged += OnNumericAactivityDurationValueChanged;
-            numericAactivityInterval.ValueChanged += OnNumericAactivityIntervalValueChanged;
+            numericActivityDuration.ValueChanged += OnNumericActivityDurationValueChanged;
+            numericActivityInterval.ValueChanged += OnNumericActivityIntervalValueChanged;
             comboBoxPeopleWalkingDirection.SelectionChanged += OnComboBoxPeopleWalkingDirectionSelectionChanged;
             numericStayTime.ValueChanged += OnNumericStayTimeValueChanged;
             comboBoxDirection.SelectionChanged += OnComboBoxDirectionSelectionChanged;
@@ -449,8 +449,8 @@ namespace MELTALIX.DeepSearch.Client.Reports
             checkBoxPersonDetection.Click -= OnCheckBoxPersonDetectionClick;
             checkBoxVehicleDetection.Click -= OnCheckBoxVehicleDetectionClick;
             comboBoxSensitivity.SelectionChanged -= OnComboBoxSensitivitySelectionChanged;
-            numericAactivityDuration.ValueChanged -= OnNumericAactivityDurationValueChanged;
-            numericAactivityInterval.ValueChanged -= OnNumericAactivityIntervalValueChanged;
+            numericActivityDuration.ValueChanged -= OnNumericActivityDurationValueChanged;
+            numericActivityInterval.ValueChanged -= OnNumericActivityIntervalValueChanged;
             comboBoxPeopleWalkingDirection.SelectionChanged -= OnComboBoxPeopleWalkingDirectionSelectionChanged;
             numericStayTime.ValueChanged -= OnNumericStayTimeValueChanged;
             comboBoxDirection.SelectionChanged -= OnComboBoxDirectionSelectionChanged;
@@ -554,8 +554,8 @@ namespace MELTALIX.DeepSearch.Client.Reports
                 case 0:// Motion(AI)
                     criteria.Add("ruleType", 11);
                     // NumericUpDown values are cast to int, which drops any fractional part.
-                    criteria.Add("MinActivityDuration", (int)numericAactivityDuration.Value);
-                    criteria.Add("ActivityMergeInterval", (int)numericAactivityInterval.Value);
+                    criteria.Add("MinActivityDuration", (int)numericActivityDuration.Value);
+                    criteria.Add("ActivityMergeInterval", (int)numericActivityInterval.Value);
                     // Index 0 is Low, 1 Medium and 2 High, as ordered in the XAML.
                     criteria.Add("Sensitivity", comboBoxSensitivity.SelectedIndex);
                     // Detection flags are added only when checked. An unchecked box leaves out the

@@ -241,13 +241,13 @@ namespace MELTALIX.DeepSearch.Client.TilePages
             DispatcherPriority.Background);
         }
 
-        private void StartQuery(string filterData, DateTime startDateTime, DateTime endDateTime, int maxiumResult)
+        private void StartQuery(string filterData, DateTime startDateTime, DateTime endDateTime, int maximumResult)
         {
             ToggleContentVisibilityAndClearDetailInformation();
             Task.Run(() =>
             {
                 QueryManager.IsAscending = GenetecSearchPanelViewModel.SearchResultWindowViewModel.SelectedResultOrder.Value;
-                QueryManager.StartQuery(filterData, startDateTime, endDateTime, maxiumResult);
+                QueryManager.StartQuery(filterData, startDateTime, endDateTime, maximumResult);
             });
         }
 
@@ -302,19 +302,19 @@ namespace MELTALIX.DeepSearch.Client.TilePages
                 return false;
             }
 
-            var isCurrentTimeNearTimeOfInterset = 
+            var isCurrentTimeNearTimeOfInterest = 
                 IsTimeNear(videoContent.CurrentTime, this._loopingStartTime) ||
                 IsTimeNear(videoContent.CurrentTime, this._loopingEndTime);
 
-            var isSelectionStartNearTimeOfInterset = 
+            var isSelectionStartNearTimeOfInterest = 
                 videoContent.SelectionStart.HasValue && IsTimeNear(videoContent.SelectionStart.Value, this._loopingStartTime);
 
-            var isSelectionEndNearTimeOfInterset = 
+            var isSelectionEndNearTimeOfInterest = 
                 videoContent.SelectionEnd.HasValue && IsTimeNear(videoContent.SelectionEnd.Value, this._loopingEndTime);
 
-            return isCurrentTimeNearTimeOfInterset && 
-                   isSelectionStartNearTimeOfInterset && 
-                   isSelectionEndNearTimeOfInterset;
+            return isCurrentTimeNearTimeOfInterest && 
+                   isSelectionStartNearTimeOfInterest && 
+                   isSelectionEndNearTimeOfInterest;
         }
 
 
