@@ -12,8 +12,7 @@ namespace EnhancerLibrary.VCA
             dynamic res;
             if (dict.TryGetValue(key, out res) && res is int)
             {
-                int value = (int)res;
-                return value;
+                return (int)res;
             }
             return null;
         }
@@ -23,8 +22,7 @@ namespace EnhancerLibrary.VCA
             dynamic res;
             if (dict.TryGetValue(key, out res) && res is int)
             {
-                int value = (int)res;
-                return value;
+                return (int)res;
             }
             return 0;
         }
@@ -45,8 +43,7 @@ namespace EnhancerLibrary.VCA
             dynamic res;
             if (dict.TryGetValue(key, out res) && res is bool)
             {
-                bool value = (bool)res;
-                return value;
+                return (bool)res;
             }
             return false;
         }

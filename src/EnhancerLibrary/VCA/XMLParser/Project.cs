@@ -41,9 +41,7 @@ namespace EnhancerLibrary.VCA.XMLParser
 
         public static Project Create(Dictionary<string, object> projectContent)
         {
-            Project project = null;
-
-            project = new Project((dynamic)projectContent["Tag"], (dynamic)projectContent["UtcTime"]);
+            var project = new Project((dynamic)projectContent["Tag"], (dynamic)projectContent["UtcTime"]);
 
             object objectValue;
             if (projectContent.TryGetValue("CamHeight", out objectValue))

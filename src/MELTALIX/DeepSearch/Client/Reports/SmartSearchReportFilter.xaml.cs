@@ -57,8 +57,7 @@ namespace MELTALIX.DeepSearch.Client.Reports
                 JavaScriptSerializer json = new JavaScriptSerializer();
                 Dictionary<string,object> criteria = GenCriteria();
                
-                string cameraparam = json.Serialize(criteria);
-                return cameraparam;
+                return json.Serialize(criteria);
             }
 
         }

@@ -174,8 +174,7 @@ namespace MELTALIX.DeepSearch.Client.TilePages
                             cts.Cancel();
 
                             // Convert image bytes to a bitmap
-                            var bitmapSource = ByteArrayToBitmapSource(snapshotBytes);
-                            return bitmapSource;
+                            return ByteArrayToBitmapSource(snapshotBytes);
                         }
                         else
                         {

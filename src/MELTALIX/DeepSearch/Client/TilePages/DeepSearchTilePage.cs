@@ -177,11 +177,11 @@ namespace MELTALIX.DeepSearch.Client.TilePages
             /// the container that is displaying SharedComponent is destoryed and recreated.
             Task.Run(() =>
             {
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     _view.TilesHost.Content = null;
                     _view.TilesHost.Content = _tileCanvas;
-                }));
+                });
             });
         }
 
